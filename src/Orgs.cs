@@ -66,6 +66,9 @@ namespace InstallCheck {
 			_paths = new AccpacPaths(null);
 			_org = new Org();
 			_handleOrg = IntPtr.Zero;
+			_server = string.Empty;
+			_dsn = string.Empty;
+			_database = string.Empty;
 
 		}
 		#endregion
@@ -387,8 +390,8 @@ namespace InstallCheck {
 					break;
 
 				case 2: // SQL Server
-					// Server must not be null here. When it is empty, the leading dot gives the
-					// three-part form that UnpackDatabase reads back. Otherwise DSN is not stored.
+					// When Server is empty, the leading dot gives the three-part form that
+					// UnpackDatabase reads back. Otherwise DSN is not stored.
 					if (_server.Length == 0) {
 						results = string.Format(".{0}.{1}", _dsn, _database); // <A4W Database>.<ODBC System DSN Name>.<Database To Be Used>
 					}
@@ -421,8 +424,8 @@ namespace InstallCheck {
 		}
 
 		string GetServerName() {
-			// Server and DSN are null until a Get runs. This tries Server first, then the ODBC
-			// system DSN's server, and returns empty when neither resolves.
+			// Tries Server first, then the ODBC system DSN's server, and returns empty when
+			// neither resolves.
 			if (_server.Length > 0) {
 				return _server;
 			}

@@ -23,6 +23,7 @@ namespace InstallCheck.Tests {
 				key.SetValue("Server", "ODBCHOST");
 			}
 			Orgs orgs = new Orgs();
+			Assert.Equal("", orgs.ServerName); // before any Get
 
 			orgs.Server = "";
 			orgs.DSN = "SALESDSN";

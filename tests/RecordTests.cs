@@ -29,7 +29,9 @@ namespace InstallCheck.Tests {
 			orgs.Description = "Org " + id;
 			orgs.Type = Orgs.COMPANY;
 			orgs.DriverID = driver;
-			orgs.Server = server;
+			if (server != null) {
+				orgs.Server = server;
+			}
 			orgs.DSN = dsn;
 			orgs.Database = database;
 			Assert.Equal(0, orgs.Insert());
@@ -47,9 +49,9 @@ namespace InstallCheck.Tests {
 			Installation.Write(programs, "Runtime/orgs", "BADLOC\tBad\t1\tSYSORG\t0\tA.B.C\t0\t\t\t0\t0");
 			Orgs orgs = new Orgs();
 			Assert.Equal(0, orgs.Open());
+			AddOrg(orgs, "SQLDSN", 2, null, "ODBCDSN", "DSNDB"); // Server never assigned
 			AddOrg(orgs, "PVS", 0, "PVHOST", "PVDSN", "");
 			AddOrg(orgs, "SQL", 2, "SQLHOST", "", "SQLDB");
-			AddOrg(orgs, "SQLDSN", 2, "", "ODBCDSN", "DSNDB");
 
 			Assert.Equal(0, orgs.Get("PVS"));
 			Assert.Equal("Pervasive.SQL", orgs.ServerType);
