@@ -1,7 +1,3 @@
-using System.Windows;
-using System.Runtime.Remoting.Contexts;
-using System.Security.Cryptography;
-
 namespace InstallCheck
 {
     public static class DCT

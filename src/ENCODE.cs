@@ -1,5 +1,4 @@
 using System.Text;
-using InstallCheck;
 
 namespace InstallCheck {
     public class Encode {

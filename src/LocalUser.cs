@@ -1,7 +1,3 @@
-using System;
-using System.IO;
-using System.Management;
-
 namespace InstallCheck {
 	/// <summary>
 	/// Result codes kept as plain ints so callers can compare and pass them around without

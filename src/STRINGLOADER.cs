@@ -1,7 +1,6 @@
 using System;
 
 using System.Runtime.InteropServices;
-using InstallCheck;
 
 namespace InstallCheck {   public class StringLoader
     : IDisposable {
