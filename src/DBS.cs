@@ -93,16 +93,11 @@ public class DBS {
     public string ID
     {
         get { return Encode.MultiByteToString(_dblink.sID); }
-        set {
-            // The value is padded to 128 and then padded again by zero more characters, so the
-            // second pad has no effect.
-            value = value + new String(' ', 128 - value.Length);
-            _dblink.sID = Encode.StringToMultiByte(value + new String(' ', 128 - value.Length));
-        }
+        set { _dblink.sID = Encode.StringToMultiByte(value + new String(' ', Orgs.SIZEOF_DBUSER - value.Length)); }
     }
     public string PW {
         get { return Encode.MultiByteToString(_dblink.sPW); }
-        set { _dblink.sPW = Encode.StringToMultiByte(value + new String(' ', 64 - value.Length)); }
+        set { _dblink.sPW = Encode.StringToMultiByte(value + new String(' ', Orgs.SIZEOF_DBPWD - value.Length)); }
     }
     public ushort Driver {
         get { return _dblink.wDriver; }
@@ -112,7 +107,7 @@ public class DBS {
         get { return Encode.MultiByteToString(_dblink.szDatabase); }
         set {
             // Pads to 260 characters plus one NUL, giving the 261 bytes that szDatabase requires.
-            _dblink.szDatabase = Encode.StringToMultiByte(value + new String(' ', 256+4 - value.Length) + new String('\0',1));
+            _dblink.szDatabase = Encode.StringToMultiByte(value + new String(' ', Orgs.SIZEOF_DB - value.Length) + new String('\0',1));
         }
     }
 
@@ -122,8 +117,7 @@ public class DBS {
     }
     public string ProgramName {
         get { return Encode.MultiByteToString(_dblink.sProgramName); }
-        // The width 8 matches SIZEOF_USERID, which sizes sProgramName.
-        set { _dblink.sProgramName = Encode.StringToMultiByte(value + new String(' ', 8 - value.Length)); }
+        set { _dblink.sProgramName = Encode.StringToMultiByte(value + new String(' ', SIZEOF_PGMNAME - value.Length)); }
     }
     public int Task {
         get { return _dblink.hTask; }
@@ -132,11 +126,11 @@ public class DBS {
 
     public string OrgId {
         get { return Encode.MultiByteToString(_dblink.sOrgID); }
-        set { _dblink.sOrgID = Encode.StringToMultiByte(value + new String(' ', 6 - value.Length)); }
+        set { _dblink.sOrgID = Encode.StringToMultiByte(value + new String(' ', Orgs.SIZEOF_ORGID - value.Length)); }
     }
     public string ProfileID {
         get { return Encode.MultiByteToString(_dblink.sProfile); }
-        set { _dblink.sProfile = Encode.StringToMultiByte(value + new String(' ', 8 - value.Length)); }
+        set { _dblink.sProfile = Encode.StringToMultiByte(value + new String(' ', SIZEOF_PROFID - value.Length)); }
     }
 
         #region structures
@@ -151,28 +145,28 @@ public class DBS {
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = SIZEOF_USERID)]
             public byte[] sUserID;
 
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 128)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = Orgs.SIZEOF_DBUSER)]
             public byte[] sID;
 
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = Orgs.SIZEOF_DBPWD)]
             public byte[] sPW;
 
             public ushort wDriver;
 
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 260 + 1)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = Orgs.SIZEOF_DB + 1)]
             public byte[] szDatabase;
 
             public ushort wFlags;
 
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = SIZEOF_USERID)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = SIZEOF_PGMNAME)]
             public byte[] sProgramName;
 
             public int hTask;
 
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 6)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = Orgs.SIZEOF_ORGID)]
             public byte[] sOrgID;
 
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = SIZEOF_USERID)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = SIZEOF_PROFID)]
             public byte[] sProfile;
 
 #pragma warning disable 0169

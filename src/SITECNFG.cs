@@ -12,8 +12,7 @@ public class SITECNFG {
 
 
     /// <summary>
-    /// Both client sizes work out to 60 bytes (16*4-4); the record below repeats that expression
-    /// inline rather than using these constants.
+    /// Both client sizes work out to 60 bytes (16*4-4).
     /// </summary>
     private const int SIZEOF_CLIENTID = (16 * 4) - 4;
     private const int SIZEOF_CLIENTNAME = (16 * 4) - 4;
@@ -57,7 +56,7 @@ public class SITECNFG {
         /// <summary>
         /// Holds six chars; Get pads the key to six so the array length matches SizeConst.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 6)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Orgs.SIZEOF_ORGID)]
         public char[] bOrgID;
         public string orgId {
             get { return new string(bOrgID); }
@@ -66,10 +65,10 @@ public class SITECNFG {
             set { bOrgID = value.ToCharArray(); }
         }
 
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = (4 * 16) - 4)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = SIZEOF_CLIENTID)]
         public string bClientID;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = (4 * 16) - 4)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = SIZEOF_CLIENTNAME)]
         public byte[] bClientName;
 
         public ushort wOptIn;
@@ -141,7 +140,7 @@ public class SITECNFG {
         SITECNFGREC rec = new SITECNFGREC();
         // A key longer than six characters gives a negative count and makes the String constructor
         // throw.
-        rec.orgId = key + new String(' ', 6 - key.Length);
+        rec.orgId = key + new String(' ', Orgs.SIZEOF_ORGID - key.Length);
 
         int recsize = Marshal.SizeOf(typeof(SITECNFGREC));
         int err= sitecnfgGet(_handle, ref  rec, recsize);

@@ -367,9 +367,7 @@ namespace InstallCheck
        }
        set
        {
-         // The 8 must match the SizeConst of bUserID, or the marshalled array no longer fits the
-         // field.
-         _user.bUserID = Encode.StringToMultiByte(value + new String(' ', 8 - value.Length));
+         _user.bUserID = Encode.StringToMultiByte(value + new String(' ', DBS.SIZEOF_USERID - value.Length));
        }
      }
 
@@ -439,7 +437,7 @@ namespace InstallCheck
      {
        public UInt16 wSize;                    // Size of data structure for ABI version control.
 
-       [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
+       [MarshalAs(UnmanagedType.ByValArray, SizeConst = DBS.SIZEOF_USERID)]
        public byte[] bUserID;                       // User ID
 
        [MarshalAs(UnmanagedType.ByValArray, SizeConst = User.SIZEOF_USERNAME)]
