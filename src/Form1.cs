@@ -71,8 +71,8 @@ namespace InstallCheck {
 				bool siteOpen = Succeeded("sitecnfgOpen", site.Open());
 
 				int err;
-				// 8 is a record whose database location did not split; it is listed all the same.
-				for (err = orgs.GetGE(""); err == 0 || err == 8; err = orgs.GetNext()) {
+				// BAD_DATA is a record whose database location did not split; it is listed all the same.
+				for (err = orgs.GetGE(""); err == 0 || err == Ecodes.BAD_DATA; err = orgs.GetNext()) {
 					Write("Org {0}: {1}, {2}", orgs.OrgID, orgs.Description, orgs.Type == Orgs.SYSTEM ? "system" : "company");
 					Write("    {0}  Server: {1}  DSN: {2}  Database: {3}  ServerName: {4}",
 						orgs.ServerType, orgs.Server, orgs.DSN, orgs.Database, orgs.ServerName);

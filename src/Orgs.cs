@@ -130,10 +130,10 @@ namespace InstallCheck {
 				_org.wSizeOrg = (UInt16)Marshal.SizeOf(typeof(Org));
 				returnValue = orgGet(_handleOrg, ref _org);
 
-				// A record that was read but whose database string will not split returns 8, with
+				// A record that was read but whose database string will not split returns BAD_DATA, with
 				// Server, DSN and Database left empty.
 				if (returnValue == 0 && !UnpackDatabase()) {
-					returnValue = 8; // Invalid arguments
+					returnValue = Ecodes.BAD_DATA;
 				}
 			}
 			catch (DllNotFoundException) {
@@ -161,7 +161,7 @@ namespace InstallCheck {
 				returnValue = orgGetGE(_handleOrg, ref _org);
 
 				if (returnValue == 0 && !UnpackDatabase()) {
-					returnValue = 8; // Invalid arguments
+					returnValue = Ecodes.BAD_DATA;
 				}
 			}
 			catch (DllNotFoundException) {
@@ -185,7 +185,7 @@ namespace InstallCheck {
 				returnValue = orgGetNext(_handleOrg, ref _org);
 
 				if (returnValue == 0 && !UnpackDatabase()) {
-					returnValue = 8; // Invalid arguments
+					returnValue = Ecodes.BAD_DATA;
 				}
 			}
 			catch (DllNotFoundException) {
@@ -201,7 +201,7 @@ namespace InstallCheck {
 			// Packing runs before the try, so a database string longer than 260 characters throws
 			// instead of returning a code.
 			if (!PackDatabase()) {
-				return 8; // Invalid arguments
+				return Ecodes.BAD_DATA;
 			}
 
 			try {
@@ -220,7 +220,7 @@ namespace InstallCheck {
 			Int32 returnValue;
 
 			if (!PackDatabase()) {
-				return 8; // Invalid arguments
+				return Ecodes.BAD_DATA;
 			}
 
 			try {
@@ -332,7 +332,7 @@ namespace InstallCheck {
 			switch (_org.wDriverID)	{
 				// "SRV.DATA" gives Server SRV, and DSN and Database both DATA. Any other number of
 				// dots fails.
-				case 0: // Pervasive "<Server>.<DSN>"
+				case DBS.DBDRVR_ID_BTRV: // Pervasive "<Server>.<DSN>"
 
 					results = d.Split('.');
 					if (results.Length != 2) {
@@ -346,7 +346,7 @@ namespace InstallCheck {
 
 					return true;
 
-				case 2: // SQL Server
+				case DBS.DBDRVR_ID_SQLS: // SQL Server
 					// "SRV..DB" gives Server SRV and Database DB, with DSN empty. "A..B..C" splits
 					// into three parts and fails.
 					if (d.Contains("..")) {
@@ -375,20 +375,20 @@ namespace InstallCheck {
 					return true;
 			}
 
-			// Any other driver ID fails, so Get returns 8 for records with IDs 3 and 4.
+			// Any other driver ID fails, so Get returns BAD_DATA for records with IDs 3 and 4.
 			return false;
 		}
 
 		bool PackDatabase() {
 			string results;
 			switch (_org.wDriverID) {
-				case 0: // Pervasive
+				case DBS.DBDRVR_ID_BTRV: // Pervasive
 					results = string.Format("{0}.{1}", _server, _dsn);
 					// NUL-padded to 260 bytes; UnpackDatabase cuts the string at the first NUL.
 					results = results + new String('\0', SIZEOF_DB - results.Length);
 					break;
 
-				case 2: // SQL Server
+				case DBS.DBDRVR_ID_SQLS: // SQL Server
 					// When Server is empty, the leading dot gives the three-part form that
 					// UnpackDatabase reads back. Otherwise DSN is not stored.
 					if (_server.Length == 0) {
@@ -520,10 +520,10 @@ namespace InstallCheck {
 		public String ServerType {
 			get {
 				switch (_org.wDriverID) {
-					case 0: return "Pervasive.SQL";
-					case 2: return "Microsoft SQL Server";
-					case 4: return "Oracle";
-					case 3: return "IBM DB2";
+					case DBS.DBDRVR_ID_BTRV: return "Pervasive.SQL";
+					case DBS.DBDRVR_ID_SQLS: return "Microsoft SQL Server";
+					case DBS.DBDRVR_ID_ORACLE: return "Oracle";
+					case DBS.DBDRVR_ID_DB2: return "IBM DB2";
 					default: return "Unknown";
 				}
 			}

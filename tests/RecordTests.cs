@@ -49,9 +49,9 @@ namespace InstallCheck.Tests {
 			Installation.Write(programs, "Runtime/orgs", "BADLOC\tBad\t1\tSYSORG\t0\tA.B.C\t0\t\t\t0\t0");
 			Orgs orgs = new Orgs();
 			Assert.Equal(0, orgs.Open());
-			AddOrg(orgs, "SQLDSN", 2, null, "ODBCDSN", "DSNDB"); // Server never assigned
-			AddOrg(orgs, "PVS", 0, "PVHOST", "PVDSN", "");
-			AddOrg(orgs, "SQL", 2, "SQLHOST", "", "SQLDB");
+			AddOrg(orgs, "SQLDSN", DBS.DBDRVR_ID_SQLS, null, "ODBCDSN", "DSNDB"); // Server never assigned
+			AddOrg(orgs, "PVS", DBS.DBDRVR_ID_BTRV, "PVHOST", "PVDSN", "");
+			AddOrg(orgs, "SQL", DBS.DBDRVR_ID_SQLS, "SQLHOST", "", "SQLDB");
 
 			Assert.Equal(0, orgs.Get("PVS"));
 			Assert.Equal("Pervasive.SQL", orgs.ServerType);
@@ -62,7 +62,7 @@ namespace InstallCheck.Tests {
 			Assert.Equal(0, orgs.Get("SQLDSN"));
 			AssertLocation(orgs, "", "ODBCDSN", "DSNDB");
 
-			Assert.Equal(8, orgs.GetGE(""));
+			Assert.Equal(Ecodes.BAD_DATA, orgs.GetGE(""));
 			Assert.Equal("BADLOC", orgs.OrgID);
 			AssertLocation(orgs, "", "", "");
 			Assert.Equal(0, orgs.GetNext());
