@@ -11,8 +11,7 @@ namespace InstallCheck {
                 Encoding.GetEncoding(Encoding.Default.CodePage);
             char[] chars = new char[encdg.GetCharCount(bytes, 0, bytes.Length)];
             encdg.GetChars(bytes, 0, bytes.Length, chars, 0);
-            string str = new string(chars);
-            return str;
+            return new string(chars);
         }
 
         /// <summary>
@@ -23,8 +22,7 @@ namespace InstallCheck {
                 Encoding.GetEncoding(Encoding.Default.CodePage);
             char[] chars = new char[encdg.GetCharCount(bytes, offset, length)];
             encdg.GetChars(bytes, offset, length, chars, 0);
-            string str = new string(chars);
-            return str;
+            return new string(chars);
         }
 
         /// <summary>
