@@ -9,7 +9,7 @@
  *   sitecnfg  (shared data folder given to sitecnfgOpen) org ID, client ID, client name, opt-in,
  *             dealer, consultant, contact
  * An org's database is the folder named by its ID beside the record files.
- * The results are the codes of Ecodes in LocalUser.cs.
+ * The results are the codes of Ecodes in Ecodes.cs.
  */
 #include <dirent.h>
 #include <stdint.h>
