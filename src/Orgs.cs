@@ -130,8 +130,8 @@ namespace InstallCheck {
 				_org.wSizeOrg = (UInt16)Marshal.SizeOf(typeof(Org));
 				returnValue = orgGet(_handleOrg, ref _org);
 
-				// A record that was read but whose database string will not split returns BAD_DATA, with
-				// Server, DSN and Database left empty.
+				// A record that was read but whose database string will not split returns BAD_DATA,
+				// with Server, DSN and Database left empty.
 				if (returnValue == 0 && !UnpackDatabase()) {
 					returnValue = Ecodes.BAD_DATA;
 				}
